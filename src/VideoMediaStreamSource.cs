@@ -5,13 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Threading;
-using System.Windows.Media.Effects;
-using Common;
+using RenvoLin.Common;
 
 namespace RenvoLin
 {
