@@ -204,16 +204,15 @@ namespace RenvoLin
             mediaSourceAttributes[MediaSourceAttributesKeys.Duration] = TimeSpan.FromSeconds(0).Ticks.ToString(CultureInfo.InvariantCulture);
             mediaSourceAttributes[MediaSourceAttributesKeys.CanSeek] = false.ToString();
 
+            // Set before open is reported, since the pipeline may ask for a sample straight away.
+            isRunning = true;
+
             if (mediaStreamDescriptions.Count != 0)
             {
                 ReportOpenMediaCompleted(mediaSourceAttributes, mediaStreamDescriptions);
             }
 
-            // Reported before isRunning is set, so a sample request that comes in between is ended
-            // at once as a stream end.
             ReportGetSampleProgress(0);
-
-            isRunning = true;
         }
 
         private void WatingPutFrame()

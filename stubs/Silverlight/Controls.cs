@@ -49,7 +49,13 @@ namespace System.Windows.Controls
 
             SemaphoreSlim answered = new SemaphoreSlim(0);
             bool ended = false;
-            next.Opened = streams => Streams = new List<MediaStreamDescription>(streams);
+            next.Opened = streams =>
+            {
+                Streams = new List<MediaStreamDescription>(streams);
+                // The pipeline goes on as soon as open is reported, before OpenMediaAsync returns.
+                next.Seek(0);
+                next.RequestSample(MediaStreamType.Video);
+            };
             next.SampleCompleted = sample =>
             {
                 // Read here: the source disposes the sample's stream once this returns.
@@ -61,7 +67,7 @@ namespace System.Windows.Controls
             };
 
             next.Open();
-            next.Seek(0);
+            answered.Wait();
             // One sample at a time, each asked for once the previous one has been answered.
             while (!ended && source == next)
             {
