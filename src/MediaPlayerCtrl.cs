@@ -135,11 +135,13 @@ namespace RenvoLin
         //for h264
         void frameTimer_Tick(object sender, EventArgs e)
         {
-            if (h264VideoSource != null)
+            // Read once: Stop may clear the field from another thread.
+            VideoMediaStreamSource source = h264VideoSource;
+            if (source != null)
             {
                 // Maps the MediaElement's current position to the timestamp of the frame being
                 // shown; null means there is no matching frame yet.
-                FrameTime frameTime = h264VideoSource.GetTimeStamp(MediaElementH264.Position);
+                FrameTime frameTime = source.GetTimeStamp(MediaElementH264.Position);
                 if (frameTime != null)
                     TimeStamp = frameTime.LocalTime;
             }
