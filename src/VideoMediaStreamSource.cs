@@ -18,7 +18,7 @@ namespace RenvoLin
     /// </summary>
     public class VideoMediaStreamSource : MediaStreamSource
     {
-        private Dictionary<MediaSampleAttributeKeys, string> emptySampleDict;
+        private Dictionary<MediaSampleAttributeKeys, string> sampleAttributes;
         private bool isRunning;
         private Dictionary<MediaSourceAttributesKeys, string> mediaSourceAttributes;
         private List<MediaStreamDescription> mediaStreamDescriptions;
@@ -28,7 +28,7 @@ namespace RenvoLin
         private int width;
         private int height;
         private Queue<H264TimeStamp> queueTime = new Queue<H264TimeStamp>();
-        private bool fisrtIFrame = false;
+        private bool firstIFrame = false;
         private Thread waitFrame;
         private bool isEnd;
         private Object queueTimeLock = new Object();
@@ -40,7 +40,7 @@ namespace RenvoLin
 
         public VideoMediaStreamSource(int width, int height, CodecType type)
         {
-            emptySampleDict = new Dictionary<MediaSampleAttributeKeys, string>();
+            sampleAttributes = new Dictionary<MediaSampleAttributeKeys, string>();
             this.width = width;
             this.height = height;
             videoCodecType = type;
@@ -154,7 +154,7 @@ namespace RenvoLin
                         DebugHelper.WriteLine("VNPMediaVideoStreamSource : Terminating GetSampleAsync for {0}", mediaStreamType);
                         // A null stream with zero length is how the pipeline is told the stream
                         // has ended.
-                        MediaStreamSample emptySample = new MediaStreamSample(videoStreamDescription, null, 0L, 0L, 0L, emptySampleDict);
+                        MediaStreamSample emptySample = new MediaStreamSample(videoStreamDescription, null, 0L, 0L, 0L, sampleAttributes);
                         ReportGetSampleCompleted(emptySample);
                         emptySample = null;
                     }
@@ -215,7 +215,7 @@ namespace RenvoLin
             ReportGetSampleProgress(0);
         }
 
-        private void WatingPutFrame()
+        private void WaitingPutFrame()
         {
             try
             {
@@ -250,7 +250,7 @@ namespace RenvoLin
                 {
                     // An empty buffer does not end the request; the waiter thread answers it once
                     // a frame arrives.
-                    waitFrame = new Thread(new ThreadStart(WatingPutFrame));
+                    waitFrame = new Thread(new ThreadStart(WaitingPutFrame));
                     waitFrame.IsBackground = true;
                     waitFrame.Name = "[VideoStreamSource], WaitingPutFrame";
                     waitFrame.Start();
@@ -273,21 +273,21 @@ namespace RenvoLin
 
                 if (isSPSOrPPS == true)
                 {
-                    if (!fisrtIFrame) fisrtIFrame = true;
+                    if (!firstIFrame) firstIFrame = true;
                     // The same attribute dictionary is reused for every sample, so the key-frame
                     // flag is written before each one is reported.
-                    emptySampleDict[MediaSampleAttributeKeys.KeyFrameFlag] = true.ToString();
+                    sampleAttributes[MediaSampleAttributeKeys.KeyFrameFlag] = true.ToString();
                 }
                 else
                 {
-                    if (!fisrtIFrame)
+                    if (!firstIFrame)
                     {
                         // Frames before the first SPS or PPS are dropped, and the next frame is
                         // read straight away without waiting.
                         GetSampleAsync(MediaStreamType.Video);
                         return true;
                     }
-                    else emptySampleDict[MediaSampleAttributeKeys.KeyFrameFlag] = false.ToString();
+                    else sampleAttributes[MediaSampleAttributeKeys.KeyFrameFlag] = false.ToString();
                 }
                 long presentTime = 0;
 
@@ -298,7 +298,7 @@ namespace RenvoLin
 
                 using (MemoryStream media = new MemoryStream(currentBuffer.Frame))
                 {
-                    MediaStreamSample sample = new MediaStreamSample(videoStreamDescription, media, 0L, (long)currentBuffer.Frame.Length, presentTime, emptySampleDict);
+                    MediaStreamSample sample = new MediaStreamSample(videoStreamDescription, media, 0L, (long)currentBuffer.Frame.Length, presentTime, sampleAttributes);
                     ReportGetSampleCompleted(sample);
                     try
                     {
