@@ -125,7 +125,7 @@ namespace RenvoLin
             InitializeComponent();
 
             frameTimer = new DispatcherTimer();
-            frameTimer.Tick += new EventHandler(frameTimer_Tick);
+            frameTimer.Tick += frameTimer_Tick;
             // Polls every 10 ms so the shown timestamp follows the playback position closely.
             frameTimer.Interval = TimeSpan.FromMilliseconds(10);
         }

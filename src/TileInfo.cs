@@ -72,9 +72,7 @@ namespace RenvoLin
 		}
 		public Boolean IsSeq(UInt32 seq)
 		{
-			Boolean ret = false;
-			ret = seqs.Contains(seq);
-			return ret;
+			return seqs.Contains(seq);
 		}
 	}
 }

@@ -156,10 +156,9 @@ namespace RenvoLin
                         // has ended.
                         MediaStreamSample emptySample = new MediaStreamSample(videoStreamDescription, null, 0L, 0L, 0L, sampleAttributes);
                         ReportGetSampleCompleted(emptySample);
-                        emptySample = null;
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
             }
@@ -232,7 +231,7 @@ namespace RenvoLin
                     Thread.Sleep(1);
                 }
             }
-            catch (Exception E)
+            catch (Exception)
             {
             }
         }
@@ -250,7 +249,7 @@ namespace RenvoLin
                 {
                     // An empty buffer does not end the request; the waiter thread answers it once
                     // a frame arrives.
-                    waitFrame = new Thread(new ThreadStart(WaitingPutFrame));
+                    waitFrame = new Thread(WaitingPutFrame);
                     waitFrame.IsBackground = true;
                     waitFrame.Name = "[VideoStreamSource], WaitingPutFrame";
                     waitFrame.Start();
@@ -263,15 +262,14 @@ namespace RenvoLin
 
                 // Index 4 is the first byte after a 4-byte start code; its low five bits give the
                 // NAL unit type, and types 7 and 8 are SPS and PPS.
-                byte NAL_type = currentBuffer.Frame[4];
-                byte NAL_type2 = (byte)(NAL_type & 0x1f);
+                byte nalType = (byte)(currentBuffer.Frame[4] & 0x1f);
                 bool isSPSOrPPS = false;
-                if (NAL_type2 == 0x07 || NAL_type2 == 0x08)
+                if (nalType == 0x07 || nalType == 0x08)
                 {
                     isSPSOrPPS = true;
                 }
 
-                if (isSPSOrPPS == true)
+                if (isSPSOrPPS)
                 {
                     if (!firstIFrame) firstIFrame = true;
                     // The same attribute dictionary is reused for every sample, so the key-frame
@@ -289,16 +287,14 @@ namespace RenvoLin
                     }
                     else sampleAttributes[MediaSampleAttributeKeys.KeyFrameFlag] = false.ToString();
                 }
-                long presentTime = 0;
-
                 // for use timestamp
-                presentTime = GetVideoPT(currentBuffer);
+                long presentTime = GetVideoPT(currentBuffer);
 
                
 
                 using (MemoryStream media = new MemoryStream(currentBuffer.Frame))
                 {
-                    MediaStreamSample sample = new MediaStreamSample(videoStreamDescription, media, 0L, (long)currentBuffer.Frame.Length, presentTime, sampleAttributes);
+                    MediaStreamSample sample = new MediaStreamSample(videoStreamDescription, media, 0L, currentBuffer.Frame.Length, presentTime, sampleAttributes);
                     ReportGetSampleCompleted(sample);
                     try
                     {
@@ -309,7 +305,7 @@ namespace RenvoLin
                             queueTime.Enqueue(new H264TimeStamp() { TimeStamp = presentTime, LocalTime = currentBuffer.PrintTimeStamp, UTCTime = currentBuffer.rec_time_high });
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     { 
                     }
 
