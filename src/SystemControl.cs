@@ -250,42 +250,42 @@ namespace RenvoLin
                         if (TileInfo.Instance.Status == TILE_STATUS.EMPTY)
                             continue;
 
-                        DataMan.VideoStream VideoBuffer = DM.GetNextVideoFrame();
-                        if (VideoBuffer == null)
+                        DataMan.VideoStream videoStream = DM.GetNextVideoFrame();
+                        if (videoStream == null)
                             continue;
 
-                        DataMan.CS_MEDIA_HEADER CS_MediaHeader = VideoBuffer.Header.MediaHeader;
-                        byte[] data = VideoBuffer.Header.GetBody(false);
+                        DataMan.CS_MEDIA_HEADER mediaHeader = videoStream.Header.MediaHeader;
+                        byte[] data = videoStream.Header.GetBody(false);
 
-                        FrameInfo VFrame = new FrameInfo
+                        FrameInfo videoFrame = new FrameInfo
                         {
                             frame_size = (uint)data.Length,
-                            frame_type = (byte)CS_MediaHeader.FrameType,
-                            codec_type = VideoBuffer.VideoFormat,
-                            frame_width = CS_MediaHeader.Width,
-                            frame_height = CS_MediaHeader.Height,
+                            frame_type = (byte)mediaHeader.FrameType,
+                            codec_type = videoStream.VideoFormat,
+                            frame_width = mediaHeader.Width,
+                            frame_height = mediaHeader.Height,
                             Frame = data,
-                            FrameTime = (long)CS_MediaHeader.TimeStamp * 10000,
-                            PrintTimeStamp = (long)CS_MediaHeader.RecTime.UnixTimeStamp,
-                            rec_time_high = (Int32)CS_MediaHeader.RecTime.UnixTimeStamp,
+                            FrameTime = (long)mediaHeader.TimeStamp * 10000,
+                            PrintTimeStamp = (long)mediaHeader.RecTime.UnixTimeStamp,
+                            rec_time_high = (Int32)mediaHeader.RecTime.UnixTimeStamp,
                         };
 
                         if (TileInfo.Instance.TotalFrameCount == 0)
                         {
                             // Frames are dropped until the first I-frame, because the decoder
                             // cannot start from a P-frame.
-                            if (VFrame.frame_type != 1)
+                            if (videoFrame.frame_type != 1)
                                 continue;// I-Frame이어야 함.
 
-                            TileInfo.Instance.VideoCodecType = VFrame.codec_type;
+                            TileInfo.Instance.VideoCodecType = videoFrame.codec_type;
                             // Reports codec and size once per stream, on its first kept frame; the
                             // player uses this data to start playback.
-                            Response(this, new UIEventArgs { Description = UI_RESPONSE.MEDIAOPEN_OK, Data = new Int32[] { TileInfo.Instance.CameraUID, VFrame.codec_type, VFrame.frame_width, VFrame.frame_height } });
+                            Response(this, new UIEventArgs { Description = UI_RESPONSE.MEDIAOPEN_OK, Data = new Int32[] { TileInfo.Instance.CameraUID, videoFrame.codec_type, videoFrame.frame_width, videoFrame.frame_height } });
                         }
 
                         TileInfo.Instance.TotalFrameCount++;
                         // 읽어들인 Frame을 Stream Buffer에 넣은 후 return 한다.
-                        StreamBuffer.Instance.PutVideoFrame(VFrame);
+                        StreamBuffer.Instance.PutVideoFrame(videoFrame);
                     }
                     catch (Exception e)
                     {
