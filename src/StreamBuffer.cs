@@ -100,7 +100,7 @@ namespace RenvoLin
                 // queue keeps growing.
                 if (videoFrameQueue.Count > MAX_VIDEO_BUFFER)
                 {
-                    if (frame.frame_type == 1)
+                    if (frame.frame_type == (byte)MPEG_FRAME_TYPE.XNSE_MPEG_IVOP)
                     {
                         DebugHelper.WriteLine("StreamVideoBuffer is cleared(cnt{0})", videoFrameQueue.Count);
                         videoFrameQueue.Clear();

@@ -265,7 +265,7 @@ namespace RenvoLin
                             frame_width = mediaHeader.Width,
                             frame_height = mediaHeader.Height,
                             Frame = data,
-                            FrameTime = (long)mediaHeader.TimeStamp * 10000,
+                            FrameTime = (long)mediaHeader.TimeStamp * TimeSpan.TicksPerMillisecond,
                             PrintTimeStamp = (long)mediaHeader.RecTime.UnixTimeStamp,
                             rec_time_high = (Int32)mediaHeader.RecTime.UnixTimeStamp,
                         };
@@ -274,7 +274,7 @@ namespace RenvoLin
                         {
                             // Frames are dropped until the first I-frame, because the decoder
                             // cannot start from a P-frame.
-                            if (videoFrame.frame_type != 1)
+                            if (videoFrame.frame_type != (byte)MPEG_FRAME_TYPE.XNSE_MPEG_IVOP)
                                 continue;// I-Frame이어야 함.
 
                             TileInfo.Instance.VideoCodecType = videoFrame.codec_type;
