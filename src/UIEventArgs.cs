@@ -9,7 +9,7 @@ namespace RenvoLin
     public class UIEventArgs : EventArgs
     {
         private object cmd;
-        private object val;
+        private object data;
         private UI_RESPONSE description;
         private DataMan.ResponseCode responseCode;
         private DataMan.EventCode eventCode;
@@ -38,8 +38,8 @@ namespace RenvoLin
 
         public object Data
         {
-            get { return val; }
-            set { val = value; }
+            get { return data; }
+            set { data = value; }
         }
 
         public UI_RESPONSE Description
